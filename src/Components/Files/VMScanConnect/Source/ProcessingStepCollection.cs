@@ -1,0 +1,11 @@
+using SharpAccessory.Collections;
+
+namespace BriraRa.VMScanConnect
+{
+	public sealed class ProcessingStepCollection : Collection <ProcessingStep>
+	{
+		public ProcessingStepCollection ()
+		{
+		}
+	}
+}
