@@ -11,11 +11,9 @@ using SharpAccessory.Resources;
 using SharpAccessory.VisualComponents;
 using System.Drawing;
 using System.Windows.Forms;
-using SharpAccessory.CognitionMaster.Professional.Image;
 using SharpAccessory.Collections;
 using SharpAccessory.IO;
 using SharpAccessory.GenericBusinessClient.VisualComponents;
-using SharpAccessory.GenericBusinessClient.Plugging.Util;
 using BriraRa.Tools.Logging;
 namespace BriraRa.VMScanConnect.Tasks
 {

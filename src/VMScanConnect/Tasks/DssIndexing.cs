@@ -156,7 +156,7 @@ namespace BriraRa.VMScanConnect.Tasks
             catch (Exception ex)
             {
                 logger.Error(ex, true);
-                p.Process.Log.Append(p.Process.Wsi, p.Name, Log.Error, DssIndexing.Failed);
+                p.Process.Log.Append(p.Process.Wsi, p.Name, Log.Error, Internals.Strings[DssIndexing.Failed]);
             }
         }
 

@@ -324,7 +324,7 @@ namespace BriraRa.VMScanConnect
 					task.Execute(tep);
 				} catch (Exception task_exception) {
 					switch (step.ErrorTreatment) {
-						case ErrorTreatment.Abort:
+						case ErrorTreatment.Cancel:
 							throw new OperationCanceledException();
 						case ErrorTreatment.Retry:
 							throw task_exception;
