@@ -187,7 +187,8 @@ namespace SharpAccessory.GenericBusinessClient.DefaultPlugins
 		protected internal override void OnShow(ShowEventArgs e)
 		{
 			base.OnShow(e);
-			previous = e.PreviousPlugin;
+			if (e.PreviousPlugin != GetType().FullName)
+				previous = e.PreviousPlugin;
 			lblMessage.Text = e.Argument + " is not licensed. This copy cannot be activated here.";
 		}
 
