@@ -479,7 +479,10 @@ namespace BriraRa.VMScanConnect.Tasks
                     {
                         //first the containing files are moved
                         foreach (FileInfo file in files)
+                        {
+                            File.Delete(Path.Combine(destinationPath, file.Name));
                             File.Move(file.FullName, Path.Combine(destinationPath, file.Name));
+                        }
                         //now the directories in the 'slides' folder are moved
                         foreach (DirectoryInfo directory in directories)
                             MoveDirectory(directory, destinationPath);
@@ -492,7 +495,7 @@ namespace BriraRa.VMScanConnect.Tasks
                     {
                         //first the containing files are copied
                         foreach (FileInfo file in files)
-                            File.Copy(file.FullName, Path.Combine(destinationPath, file.Name));
+                            File.Copy(file.FullName, Path.Combine(destinationPath, file.Name), true);
                         //now the directories in the 'slides' folder are copied
                         foreach (DirectoryInfo directory in directories)
                             CopyDirectory(directory, destinationPath);
@@ -523,7 +526,10 @@ namespace BriraRa.VMScanConnect.Tasks
             string newPath = Path.Combine(destinationPath, directory.Name);
             Directory.CreateDirectory(newPath);
             foreach (var file in directory.GetFiles())
+            {
+                File.Delete(Path.Combine(newPath, file.Name));
                 File.Move(file.FullName, Path.Combine(newPath, file.Name));
+            }
             foreach (var dir in directory.GetDirectories())
                 MoveDirectory(dir, newPath);
             directory.Delete();
@@ -537,7 +543,7 @@ namespace BriraRa.VMScanConnect.Tasks
         {
             var destDir = Directory.CreateDirectory(Path.Combine(destinationPath, directory.Name));
             foreach (FileInfo file in directory.GetFiles())
-                File.Copy(file.FullName, Path.Combine(destDir.FullName, file.Name));
+                File.Copy(file.FullName, Path.Combine(destDir.FullName, file.Name), true);
 
             foreach (DirectoryInfo subDir in directory.GetDirectories())
                 CopyDirectory(subDir, destDir.FullName);
