@@ -42,9 +42,9 @@ namespace BriraRa.VMScanConnect.Tests
 				ProcessingStep step = TestSlides.Edit<AutoAnalyse>(host, "HotspotWidth", "800", "HotspotHeight", "900", "HotspotCount", "5", "Quantifier", "Ki67",
 					"Identifiers", "HER2", "Analyse", "False", "ImageResult", "False", "ObjectResult", "False");
 				Control editor = host.Current.Control;
-				NumericUpDown[] numbers = TestSlides.All<NumericUpDown>(editor);
+				NumericUpDown[] numbers = TestHost.All<NumericUpDown>(editor);
 				TextBox identifiers = TestHost.Find<TextBox>(editor);
-				CheckBox[] options = TestSlides.All<CheckBox>(editor);
+				CheckBox[] options = TestHost.All<CheckBox>(editor);
 				Assert.Equal(new decimal[] { 800, 900, 5 }, numbers.Select(n => n.Value));
 				Assert.Equal("HER2", identifiers.Text);
 				Assert.Equal("Ki67", TestHost.Find<ComboBox>(editor).Text);

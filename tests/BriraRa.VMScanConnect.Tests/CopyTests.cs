@@ -40,18 +40,18 @@ namespace BriraRa.VMScanConnect.Tests
 				string scans = temp.Folder("scans"), archive = temp.Folder("archive"), her2 = temp.Folder("her2"), numbered = temp.Folder("numbered");
 				ProcessingStep step = TestSlides.Edit<Copy>(host, "DestinationPath", scans, "Condition_1", "HER2", "DestinationPath_1", her2, "CopyOption", "Nothing");
 				Copy copy = host.Plugin<Copy>();
-				FolderBrowserBar[] bars = TestSlides.All<FolderBrowserBar>(copy.Control);
+				FolderBrowserBar[] bars = TestHost.All<FolderBrowserBar>(copy.Control);
 				Assert.Equal(new[] { scans, her2 }, bars.Select(b => b.SelectedPath.FullName));
 				Assert.Equal("HER2", bars[1].Parent.Controls.OfType<TextBox>().Single().Text);
-				RadioButton[] options = TestSlides.All<RadioButton>(copy.Control);
+				RadioButton[] options = TestHost.All<RadioButton>(copy.Control);
 				Assert.True(options.Single(o => o.Text == "Do not copy").Checked);
 
 				bars[0].SelectedPath = new DirectoryInfo(archive);
-				TestSlides.All<Button>(copy.Control).Single(b => b.Text == "Add conditional destination").PerformClick();
-				bars = TestSlides.All<FolderBrowserBar>(copy.Control);
+				TestHost.All<Button>(copy.Control).Single(b => b.Text == "Add conditional destination").PerformClick();
+				bars = TestHost.All<FolderBrowserBar>(copy.Control);
 				bars[2].SelectedPath = new DirectoryInfo(numbered);
 				bars[2].Parent.Controls.OfType<TextBox>().Single().Text = @"^case\d+\.svs$";
-				CheckBox[] checks = TestSlides.All<CheckBox>(copy.Control);
+				CheckBox[] checks = TestHost.All<CheckBox>(copy.Control);
 				checks.Single(c => c.Text == "Delete the original files after copying").Checked = true;
 				Assert.True(checks.Single(c => c.Text == "Continue processing with the copy").Checked);
 				options.Single(o => o.Text == "Overwrite").Checked = true;

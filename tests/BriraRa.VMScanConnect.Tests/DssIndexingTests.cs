@@ -16,7 +16,7 @@ namespace BriraRa.VMScanConnect.Tests
 			using (TestHost host = new TestHost())
 			{
 				ProcessingStep step = TestSlides.Edit<DssIndexing>(host, "DssUrl", "http://old/", "DssToken", "old");
-				TextBox[] boxes = TestSlides.All<TextBox>(host.Current.Control);
+				TextBox[] boxes = TestHost.All<TextBox>(host.Current.Control);
 				Assert.Equal(new[] { "http://old/", "old" }, boxes.Select(b => b.Text));
 				boxes[0].Text = dss.Url + "index?source=scanconnect";
 				boxes[1].Text = "secret";

@@ -40,7 +40,7 @@ namespace BriraRa.VMScanConnect.Tests
 			using (TestHost host = new TestHost())
 			{
 				ProcessingStep step = TestSlides.Edit<NotifyCentraxx>(host, "Centraxx", "http://old/", "Username", "someone");
-				TextBox[] boxes = TestSlides.All<TextBox>(host.Current.Control);
+				TextBox[] boxes = TestHost.All<TextBox>(host.Current.Control);
 				Assert.Equal(new[] { "http://old/", "", "someone", "" }, boxes.Select(b => b.Text));
 				string[] values = { centraxx.Url, slideServer.Url + "slide?wsi=%wsi%&year=%year%", "user", "password" };
 				for (int i = 0; i < values.Length; i++)

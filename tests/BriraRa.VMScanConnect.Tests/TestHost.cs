@@ -36,6 +36,13 @@ namespace BriraRa.VMScanConnect.Tests
 			return (T)Window.FindPlugin(typeof(T).FullName);
 		}
 
+		/// <summary>The controls of a type under a parent, depth first in the order they were added.</summary>
+		public static T[] All<T>(Control parent) where T : Control
+		{
+			return parent.Controls.Cast<Control>().SelectMany(c => (c is T ? new[] { (T)c } : new T[0]).Concat(All<T>(c))).ToArray();
+		}
+
+		/// <summary>The first control of a type among the parent's own controls, else deeper.</summary>
 		public static T Find<T>(Control parent) where T : Control
 		{
 			return parent.Controls.OfType<T>().FirstOrDefault() ?? parent.Controls.Cast<Control>().Select(Find<T>).FirstOrDefault(c => c != null);

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using SharpAccessory.Collections;
 using Xunit;
 
@@ -108,12 +107,6 @@ namespace BriraRa.VMScanConnect.Tests
 			host.Click("Accept");
 			TestHost.Pump();
 			Assert.IsType<ChainEditor>(host.Current);
-		}
-
-		/// <summary>The controls of a type under a parent, depth first in the order they were added.</summary>
-		public static T[] All<T>(Control parent) where T : Control
-		{
-			return parent.Controls.Cast<Control>().SelectMany(c => (c is T ? new[] { (T)c } : new T[0]).Concat(All<T>(c))).ToArray();
 		}
 	}
 }
