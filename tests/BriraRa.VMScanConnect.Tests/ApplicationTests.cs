@@ -11,14 +11,19 @@ namespace BriraRa.VMScanConnect.Tests
 	public class ApplicationTests : IDisposable
 	{
 		private readonly PluginFiles files = new PluginFiles();
-		private readonly string watched = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-		private readonly string elsewhere = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+		private readonly TempFolder temp = new TempFolder();
+		private readonly string watched, elsewhere;
+
+		public ApplicationTests()
+		{
+			watched = temp.Folder("watched");
+			elsewhere = temp.Folder("elsewhere");
+		}
 
 		public void Dispose()
 		{
 			files.Dispose();
-			Directory.Delete(watched, true);
-			Directory.Delete(elsewhere, true);
+			temp.Dispose();
 		}
 
 		private Application AddWatching(TestHost host)

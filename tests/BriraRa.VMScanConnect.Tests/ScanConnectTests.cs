@@ -11,12 +11,18 @@ namespace BriraRa.VMScanConnect.Tests
 	public class ScanConnectTests : IDisposable
 	{
 		private readonly PluginFiles files = new PluginFiles();
-		private readonly string watched = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+		private readonly TempFolder temp = new TempFolder();
+		private readonly string watched;
+
+		public ScanConnectTests()
+		{
+			watched = temp.Path;
+		}
 
 		public void Dispose()
 		{
 			files.Dispose();
-			Directory.Delete(watched, true);
+			temp.Dispose();
 		}
 
 		internal static Application[] Applications(TestHost host)
