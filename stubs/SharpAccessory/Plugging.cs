@@ -34,7 +34,7 @@ namespace SharpAccessory.GenericBusinessClient.Plugging
 			get { return control; }
 		}
 
-		public Configuration Configuration { get; internal set; } = new Configuration();
+		public Configuration Configuration { get; } = new Configuration();
 
 		protected void ShowPlugin(string name)
 		{

@@ -11,14 +11,18 @@ namespace SharpAccessory.VisualComponents
 {
 	public class VisualComponent
 	{
+		private static readonly float optimalScalingFactor = GetOptimalScalingFactor();
+
 		public static float OptimalScalingFactor
 		{
-			get
-			{
-				using (Bitmap bitmap = new Bitmap(1, 1))
-				using (Graphics g = Graphics.FromImage(bitmap))
-					return Math.Max(1f, g.DpiX / 96f);
-			}
+			get { return optimalScalingFactor; }
+		}
+
+		private static float GetOptimalScalingFactor()
+		{
+			using (Bitmap bitmap = new Bitmap(1, 1))
+			using (Graphics g = Graphics.FromImage(bitmap))
+				return Math.Max(1f, g.DpiX / 96f);
 		}
 
 		public static Size GetImageScalingSize(Size size)

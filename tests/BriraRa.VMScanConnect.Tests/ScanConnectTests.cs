@@ -12,12 +12,6 @@ namespace BriraRa.VMScanConnect.Tests
 	{
 		private readonly PluginFiles files = new PluginFiles();
 		private readonly TempFolder temp = new TempFolder();
-		private readonly string watched;
-
-		public ScanConnectTests()
-		{
-			watched = temp.Path;
-		}
 
 		public void Dispose()
 		{
@@ -60,7 +54,7 @@ namespace BriraRa.VMScanConnect.Tests
 				Add(host, "Manual");
 				Add(host, "Auto");
 				host.Menu("Change watched folder...");
-				Browse(host, watched);
+				Browse(host, temp.Path);
 				host.Menu("Start automatically");
 			}
 			using (TestHost host = new TestHost())
@@ -69,7 +63,7 @@ namespace BriraRa.VMScanConnect.Tests
 				Assert.Equal(new[] { "Manual", "Auto" }, applications.Select(a => a.Name));
 				Assert.False(applications[0].Enabled);
 				Assert.True(applications[1].Enabled);
-				Assert.Equal(watched, applications[1].WatchedPath);
+				Assert.Equal(temp.Path, applications[1].WatchedPath);
 				Assert.Equal("Watching started.", applications[1].Log.ToArray().Last().Message);
 			}
 		}
@@ -106,7 +100,7 @@ namespace BriraRa.VMScanConnect.Tests
 				host.List<ScanConnect>().SelectedIndex = 0;
 				host.Menu("Move down");
 				host.Menu("Change watched folder...");
-				Browse(host, watched);
+				Browse(host, temp.Path);
 				host.Menu("Start automatically");
 				host.List<ScanConnect>().SelectedIndex = 2;
 				host.Menu("Delete");
@@ -121,7 +115,7 @@ namespace BriraRa.VMScanConnect.Tests
 			{
 				Application[] applications = Applications(host);
 				Assert.Equal(new[] { "Last", "First" }, applications.Select(a => a.Name));
-				Assert.Equal(watched, applications[1].WatchedPath);
+				Assert.Equal(temp.Path, applications[1].WatchedPath);
 				Assert.True(applications[1].AutoStart);
 				Assert.False(applications[0].AutoStart);
 				host.List<ScanConnect>().SelectedIndex = 1;
