@@ -354,7 +354,7 @@ namespace BriraRa.VMScanConnect
 				e.Handled=true;
 				this.GoShowLog();
 			}
-			if (e.KeyData==Keys.Delete)
+			if (e.KeyData==Keys.Delete&&this.tsmiDelete.Enabled)
 			{
 				e.SuppressKeyPress=true;
 				e.Handled=true;
@@ -774,8 +774,9 @@ namespace BriraRa.VMScanConnect
 			{
 				table.SaveToFile(file,dtfi);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				this.ShowMessage(e.Message);
 			}
 		}
 		#endregion

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SharpAccessory.VisualComponents;
 using Xunit;
@@ -120,6 +121,8 @@ namespace BriraRa.VMScanConnect.Tests
 				Assert.False(applications[0].AutoStart);
 				host.List<ScanConnect>().SelectedIndex = 1;
 				Assert.True(applications[1].Enabled);
+				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.List<ScanConnect>(), new object[] { new KeyEventArgs(Keys.Delete) });
+				Assert.IsType<ScanConnect>(host.Current);
 				ToolStripItemCollection menu = host.List<ScanConnect>().ContextMenuStrip.Items;
 				Assert.Equal(new[] { "Add application", "Move up" }, menu.OfType<ToolStripMenuItem>().Where(i => i.Enabled).Select(i => i.Text));
 				host.Click("Stop");
