@@ -210,7 +210,7 @@ namespace BriraRa.VMScanConnect
             if (e.Argument is Application application) {
                 this.application = application;
                 Text = this.application.Name;
-                SetProcessingSteps(this.application.Chain.ProcessingSteps.ToArray());
+                SetProcessingSteps(ProcessingChain.FromBuffer(this.application.Chain.SaveToBuffer()).ProcessingSteps.ToArray());
             }
         }
 

@@ -67,6 +67,13 @@ namespace BriraRa.VMScanConnect.Tests
 
 				host.Menu("Edit processing chain...");
 				host.Menu("Add step", "Wait");
+				steps.SelectedIndex = 0;
+				host.Menu("Rename...");
+				host.Input("Renamed");
+				steps.SelectedIndex = Array.IndexOf(Names(steps), "Existing");
+				host.Menu("Edit settings...");
+				TestHost.Find<NumericUpDown>(host.Current.Control).Value = 9;
+				host.Click("Accept");
 				host.Click("Cancel");
 				Assert.IsType<ScanConnect>(host.Current);
 				Assert.Equal(2, application.Chain.ProcessingSteps.Count);
