@@ -100,6 +100,7 @@ namespace BriraRa.VMScanConnect.Tests
 		[InlineData("dir", false, true)]
 		[InlineData("dir", true, true)]
 		[InlineData("svs", false, false)]
+		[InlineData("mrxs", false, false)]
 		[InlineData("mrxs", true, true)]
 		public void CopiesOrMovesTheSlideWithAllItsFiles(string layout, bool deleteSource, bool continueWithCopy)
 		{
@@ -124,7 +125,7 @@ namespace BriraRa.VMScanConnect.Tests
 			using (TempFolder temp = new TempFolder())
 			{
 				string scans = temp.Folder("scans"), archive = temp.Folder("archive"), regex = temp.Folder("regex"), text = temp.Folder("text");
-				KeyValuePair[] arguments = Arguments(archive, "Nothing", conditions: new[] { "Condition_1", @"^A\d+_HER2\.svs$", "DestinationPath_1", regex, "Condition_2", "her2", "DestinationPath_2", text });
+				KeyValuePair[] arguments = Arguments(archive, "Nothing", conditions: new[] { "Condition_1", @"^A\d+_HER2\.svs$", "DestinationPath_1", regex, "Condition_2", "her2", "DestinationPath_2", text, "Condition_3", "HE" });
 				foreach (string id in new[] { "A12_HER2", "a12_HER2", "A12_HE" })
 					TestSlides.Execute(new Copy(), TestSlides.Process(Slide(scans, "svs", id)), arguments);
 				Assert.Equal(new[] { "A12_HER2.svs" }, TestSlides.Files(regex));
@@ -158,6 +159,11 @@ namespace BriraRa.VMScanConnect.Tests
 				Assert.Equal(new[] { "case1_2/case1_2.svs=new" }, Contents(scans));
 				Assert.Equal(renamed, process.Wsi);
 				Assert.Equal(new[] { "Ok: Slide renamed to: " + renamed }, process.Log.ToArray().Select(e => e.Status + ": " + e.Message));
+
+				Slide(archive, "dir", "case1_2_copy", "old");
+				Copy copy = new Copy();
+				Assert.True(System.Threading.Tasks.Task.Run(() => TestSlides.Execute(copy, TestSlides.Process(renamed), Arguments(archive, "Rename", false, false, "_copy"))).Wait(10000));
+				Assert.Contains("case1_2 (1)/case1_2 (1).svs=new", Contents(archive));
 			}
 		}
 

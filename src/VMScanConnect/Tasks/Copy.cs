@@ -266,7 +266,7 @@ namespace BriraRa.VMScanConnect.Tasks
             bool deleteSourceFiles = bool.Parse(p.Arguments["DeleteSourceFiles"]);
             bool continueWithCopy = bool.Parse(p.Arguments["ContinueWithCopy"]);
             CopyOption option = (CopyOption)Enum.Parse(typeof(CopyOption), p.Arguments["CopyOption"], true);
-            string replaceString = string.IsNullOrWhiteSpace(p.Arguments["RenameString"]) ? " (%i%)" : p.Arguments["RenameString"];
+            string replaceString = string.IsNullOrWhiteSpace(p.Arguments["RenameString"]) || !p.Arguments["RenameString"].Contains("%i%") ? " (%i%)" : p.Arguments["RenameString"];
             string slideName = GetSlideName(p);
 
             string destinationPath = GetDestinationPath(p);
@@ -413,7 +413,7 @@ namespace BriraRa.VMScanConnect.Tasks
             string parentPath = info.DirectoryName;
             //the slide is stored in a folder with the same name as the id
             //mirax slides also have a folder in the slide file folder with the same name as the id
-            if (parentPath.EndsWith(slideNameWithoutExtension))
+            if (info.Directory.Name == slideNameWithoutExtension)
             {
                 //change the name of the containing folder
                 Directory.Move(info.DirectoryName, info.DirectoryName + insertString);
@@ -502,7 +502,7 @@ namespace BriraRa.VMScanConnect.Tasks
                         //for mirax it is now not possible to copy the mrxs file because there are two folders with the same name
                         //in the parent folder, so here is an additional copy command
                         if (slideName.EndsWith(".mrxs") && Directory.Exists(Path.Combine(parentDir.FullName, slideNameWithoutExtension)))
-                            CopyDirectory(new DirectoryInfo(Path.Combine(parentDir.FullName, slideNameWithoutExtension)), Path.Combine(destinationPath, slideNameWithoutExtension));
+                            CopyDirectory(new DirectoryInfo(Path.Combine(parentDir.FullName, slideNameWithoutExtension)), destinationPath);
                     }
                 }
             }
@@ -510,6 +510,7 @@ namespace BriraRa.VMScanConnect.Tasks
             {
                 //something went wrong, mostly missing drive mappings
                 p.Process.Log.Append(p.Process.Wsi, p.Name, Log.Error, ex.Message);
+                throw;
             }
 
             //continue with copy was activated so the wsi is now saved in the chosen destination path
@@ -596,8 +597,6 @@ namespace BriraRa.VMScanConnect.Tasks
 
                 string copyOptionRenameString = tbRenameString.Text;
                 CopyOption option = this.GetCopyOption();
-                this.arguments["RenameString"] = copyOptionRenameString;
-                this.arguments["CopyOption"] = option.ToString();
 
                 if (option == CopyOption.Rename)
                 {
@@ -606,6 +605,11 @@ namespace BriraRa.VMScanConnect.Tasks
                         MessageBox.Show(Internals.Strings[ErrorString], Internals.Strings[Error], MessageBoxButtons.OK, MessageBoxIcon.Error);
                         validationError = true;
                     }
+                }
+                if (!validationError)
+                {
+                    this.arguments["RenameString"] = copyOptionRenameString;
+                    this.arguments["CopyOption"] = option.ToString();
                 }
             }
             if (!validationError)
@@ -666,10 +670,10 @@ namespace BriraRa.VMScanConnect.Tasks
                     string conditionStr = p.Arguments.ContainsKey(condConst + i) ? p.Arguments[condConst + i] : null;
                     if (!string.IsNullOrWhiteSpace(conditionStr))
                     {
-                        if (conditionStr.StartsWith("^") && conditionStr.EndsWith("$") ? CheckByRegex(p, conditionStr) : CheckByText(p, conditionStr))
+                        if (path != null && (conditionStr.StartsWith("^") && conditionStr.EndsWith("$") ? CheckByRegex(p, conditionStr) : CheckByText(p, conditionStr)))
                             return path;
                     }
-                    else
+                    else if (path != null)
                         return path;
                 }
                 else
