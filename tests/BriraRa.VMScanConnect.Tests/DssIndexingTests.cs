@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using BriraRa.VMScanConnect.Tasks;
 using Servers;
@@ -8,6 +9,17 @@ namespace BriraRa.VMScanConnect.Tests
 {
 	public class DssIndexingTests
 	{
+		private sealed class Unavailable : Server
+		{
+			public Unavailable() : base(FreePort(), "POST") { }
+
+			protected override string Handle(HttpListenerRequest request, HttpListenerResponse response)
+			{
+				response.StatusCode = 503;
+				return "";
+			}
+		}
+
 		[Fact]
 		public void EditorStoresUrlAndTokenAndExecutePostsTheSlidesPathToTheDss()
 		{
@@ -37,13 +49,16 @@ namespace BriraRa.VMScanConnect.Tests
 		{
 			using (TempFolder temp = new TempFolder())
 			using (Dss dss = new Dss(Server.FreePort(), "secret"))
+			using (Unavailable unavailable = new Unavailable())
 			{
 				string wsi = TestSlides.File(temp.Path, "case1.svs");
 				ProcessHandle process = TestSlides.Process(wsi);
 				TestSlides.Execute(new DssIndexing(), process, TestSlides.Args("DssUrl", dss.Url + "index?source=scanconnect", "DssToken", "wrong"), "Index");
+				TestSlides.Execute(new DssIndexing(), process, TestSlides.Args("DssUrl", unavailable.Url + "index?source=scanconnect", "DssToken", "secret"), "Index");
 				Assert.Empty(dss.Index);
-				Log.Entry entry = Assert.Single(process.Log.ToArray());
-				Assert.Equal(new[] { wsi, "Index", Log.Error, "The slide could not be indexed in the DSS." }, new[] { entry.Wsi, entry.Source, entry.Status, entry.Message });
+				Assert.Equal(2, process.Log.ToArray().Length);
+				foreach (Log.Entry entry in process.Log.ToArray())
+					Assert.Equal(new[] { wsi, "Index", Log.Error, "The slide could not be indexed in the DSS." }, new[] { entry.Wsi, entry.Source, entry.Status, entry.Message });
 			}
 		}
 	}

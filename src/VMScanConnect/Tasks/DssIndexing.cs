@@ -232,6 +232,10 @@ namespace BriraRa.VMScanConnect.Tasks
                 {
                     exceptionMessage = "Slide indexing is failed.";
                 }
+                else if (!response.IsSuccessStatusCode)
+                {
+                    exceptionMessage = "DSS answered " + (int)response.StatusCode + " " + response.ReasonPhrase + ".";
+                }
 
                 if (exceptionMessage != null)
                 {
