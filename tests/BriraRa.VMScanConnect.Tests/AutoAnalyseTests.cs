@@ -13,22 +13,22 @@ namespace BriraRa.VMScanConnect.Tests
 			"Identifiers", "Ki67", "Analyse", "True", "ImageResult", "True", "ObjectResult", "True" };
 
 		/// <summary>
-		///     A row of five 1200-pixel squares (600 µm hotspots at zoom 0.5), white between them: 0 blue tissue with 16 % brown
-		///     (the best hotspot), 2400 with 8 % brown (the second), 4800 with 36 % brown (too much brown to be a hotspot).
+		///     1200-pixel squares (600 µm hotspots at zoom 0.5) of blue tissue, white between them, each region { x, y, side of the
+		///     brown dots every 100 pixels }: a side of 40 is 16 % brown, 28 is 8 %, 60 is 36 % (too much brown to be a hotspot).
 		/// </summary>
-		private static string Ki67Slide(string file)
+		private static string Ki67Slide(string file, int width, int height, params int[][] regions)
 		{
 			Color tissue = Color.FromArgb(60, 80, 180), target = Color.FromArgb(150, 60, 30);
-			return TestSlides.Tiff(file, 6000, 1200, g =>
+			return TestSlides.Tiff(file, width, height, g =>
 			{
-				foreach (int[] region in new[] { new[] { 0, 40 }, new[] { 2400, 28 }, new[] { 4800, 60 } })
+				foreach (int[] region in regions)
 				{
 					using (Brush brush = new SolidBrush(tissue))
-						g.FillRectangle(brush, region[0], 0, 1200, 1200);
+						g.FillRectangle(brush, region[0], region[1], 1200, 1200);
 					using (Brush brush = new SolidBrush(target))
 						for (int y = 15; y < 1200; y += 100)
 							for (int x = 15; x < 1200; x += 100)
-								g.FillRectangle(brush, region[0] + x, y, region[1], region[1]);
+								g.FillRectangle(brush, region[0] + x, region[1] + y, region[2], region[2]);
 				}
 			});
 		}
@@ -61,7 +61,7 @@ namespace BriraRa.VMScanConnect.Tests
 				Assert.Equal(new[] { "600", "600", "3", "Ki67", "Ki-67, KI67", "True", "True", "False" },
 					new[] { "HotspotWidth", "HotspotHeight", "HotspotCount", "Quantifier", "Identifiers", "Analyse", "ImageResult", "ObjectResult" }.Select(k => step.Arguments[k]));
 
-				string wsi = Ki67Slide(Path.Combine(temp.Path, "case1_Ki67.tif"));
+				string wsi = Ki67Slide(Path.Combine(temp.Path, "case1_Ki67.tif"), 6000, 1200, new[] { 0, 0, 40 }, new[] { 2400, 0, 28 }, new[] { 4800, 0, 60 });
 				ProcessHandle process = TestSlides.Process(wsi);
 				host.Plugin<AutoAnalyse>().Execute(new TaskExecutionParams(process, step.Arguments.ToArray(), step.Name));
 				Assert.Equal(new[] { "Success" }, process.Log.ToArray().Select(e => e.Status));
@@ -71,6 +71,17 @@ namespace BriraRa.VMScanConnect.Tests
 				Assert.Equal("2 of 3 requested hotspots found.", File.ReadAllText(Path.Combine(hotspots, "comment.txt")));
 				using (Image image = Image.FromFile(Path.Combine(hotspots, "hotspot_1.jpg")))
 					Assert.Equal(new Size(600, 600), image.Size);
+			}
+		}
+
+		[Fact]
+		public void NoHotspotIsTakenThatOverlapsOrTouchesABetterOneAbove()
+		{
+			using (TempFolder temp = new TempFolder())
+			{	// the best hotspot is the lower square; the region half a square above it and the square above are rated lower
+				string wsi = Ki67Slide(Path.Combine(temp.Path, "case2_Ki67.tif"), 1200, 2400, new[] { 0, 0, 28 }, new[] { 0, 1200, 40 });
+				TestSlides.Execute(new AutoAnalyse(), TestSlides.Process(wsi), TestSlides.Args(Complete));
+				Assert.Equal("1;hotspot_1;0;1200;600;600;-1;0.5\n", File.ReadAllText(Path.Combine(wsi + "_Hotspots", "hotspots.vmh")));
 			}
 		}
 

@@ -65,26 +65,30 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             if (this.IsSlideToAnalyse())
             {
                 this.ReadSlideInfos();
+                try
+                {
+                    List<HotspotRoi> rois = this.CreateHotspotRois();
 
-                List<HotspotRoi> rois = this.CreateHotspotRois();
+                    List<HotspotRoi> result = this.RateRois(rois, watch);
 
-                List<HotspotRoi> result = this.RateRois(rois, watch);
+                    List<Hotspot> hotspots = this.GetHotspots(result.OrderByDescending(roi => roi.HotspotRate).ToList());
 
-                List<Hotspot> hotspots = this.GetHotspots(result.OrderByDescending(roi => roi.HotspotRate).ToList());
+                    TimeSpan ts = watch.Elapsed;
 
-                TimeSpan ts = watch.Elapsed;
+                    this.SaveHotspots(hotspots);
 
-                this.SaveHotspots(hotspots);
+                    if (hotspots.Count < count)
+                        this.CreateCommentFile(hotspots.Count);
 
-                if (hotspots.Count < count)
-                    this.CreateCommentFile(hotspots.Count);
+                    watch.Stop();
 
-                watch.Stop();
-
-                ts = watch.Elapsed;
-                this.p.Process.Log.Append(wsi, this.GetType().Name, "Success", "Anlasing ready " + ts.Minutes.ToString("D2") + ":" + ts.Seconds.ToString("D2") + ":" + ts.Milliseconds.ToString("D3"));
-
-                slide.Dispose();
+                    ts = watch.Elapsed;
+                    this.p.Process.Log.Append(wsi, this.GetType().Name, "Success", "Anlasing ready " + ts.Minutes.ToString("D2") + ":" + ts.Seconds.ToString("D2") + ":" + ts.Milliseconds.ToString("D3"));
+                }
+                finally
+                {
+                    slide.Dispose();
+                }
             }
         }
 
@@ -234,7 +238,10 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                     RateRoi(iR, roisToRate, absToPreviewFactor);
                 });
             }
-            catch { }
+            catch (AggregateException e)
+            {
+                throw e.InnerException;
+            }
 
             int roisToRemove = 0;
 
@@ -374,7 +381,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             int x = roi.Area.X - (roi.Area.Width / 2);
             int y = roi.Area.Y - (roi.Area.Height / 2);
             int width = roi.Area.Width * 2;
-            int height = roi.Area.Height;
+            int height = roi.Area.Height * 2;
 
             return hotspots.Any(h => h.Area.Location.X + h.Area.Size.Width >= x && h.Area.Location.X < x + width && h.Area.Location.Y + h.Area.Size.Height >= y && y + height > h.Area.Location.Y);
         }
@@ -411,11 +418,12 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                 {
                     ISRect isRoi = new ISRect(hotspot.AbsArea.X, hotspot.AbsArea.Y, hotspot.AbsArea.Width, hotspot.AbsArea.Height, hotspot.Area.Width, hotspot.Area.Height);
 
-                    Bitmap hotspotImage = slide.GetImagePart(isRoi);
+                    using (Bitmap hotspotImage = slide.GetImagePart(isRoi))
+                    {
+                        string imagePath = System.IO.Path.Combine(this.savePath, String.Format("hotspot_{0}.jpg", hotspot.ID));
 
-                    string imagePath = System.IO.Path.Combine(this.savePath, String.Format("hotspot_{0}.jpg", hotspot.ID));
-
-                    hotspotImage.Save(imagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        hotspotImage.Save(imagePath, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    }
                 }
             }
         }

@@ -13,19 +13,20 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             public int pxAll { get; set; }
             public int pxTissue { get; set; }
             public int pxTarget { get; set; }
+            public int pxBorderStain { get; set; }
 
             public Ki67Rate()
             {
                 this.pxAll = 0;
                 this.pxTissue = 0;
                 this.pxTarget = 0;
+                this.pxBorderStain = 0;
             }
         }
 
         protected override void RateHotspotRoi(List<HotspotRoi> rois, Bitmap image, Point apo, double apm)
         {
             Dictionary<HotspotRoi, Ki67Rate> rating = new Dictionary<HotspotRoi, Ki67Rate>();
-            int newlyStainedEdgeHotspots = 0;
 
             foreach (HotspotRoi roi in rois)
             {
@@ -58,13 +59,13 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                                 {
                                     r.pxTissue++;
                                     rp.Key.HasBorderStain = true;
-                                    newlyStainedEdgeHotspots++;
+                                    r.pxBorderStain++;
                                 }
                                 else if (px.R >= px.G + 100 && px.R >= px.B + 60 && px.B >= px.G + 30)
                                 {
                                     r.pxTissue++;
                                     rp.Key.HasBorderStain = true;
-                                    newlyStainedEdgeHotspots++;
+                                    r.pxBorderStain++;
                                 }
                                 else
                                     r.pxTarget++;
@@ -85,7 +86,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                 double tissueTargetToAll = ((rating[roi].pxTarget + rating[roi].pxTissue) * 100) / rating[roi].pxAll;
 
                 roi.Info = "Target: " + rating[roi].pxTarget + "; Tissue: " + rating[roi].pxTissue + "; All: " + rating[roi].pxAll + "; TargetToAll: " + targetToAll + "; targetToNoTarget: " + targetToNoTarget + "; tissueTargetToAll: " + tissueTargetToAll;
-                roi.PxBorderStain = newlyStainedEdgeHotspots;
+                roi.PxBorderStain = rating[roi].pxBorderStain;
 
                 if (rating[roi].pxTarget == 0 || rating[roi].pxTissue == 0 || rating[roi].pxTissue < rating[roi].pxTarget || targetToNoTarget >= 25)
                     roi.HotspotRate = 0;
