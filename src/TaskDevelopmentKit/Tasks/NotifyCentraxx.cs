@@ -166,7 +166,8 @@ namespace BriraRa.VMScanConnect.Tasks
 
 				nvs = nvs.Replace("MICROSCOPEURL", HttpUtility.HtmlEncode(
 					microscopeUrl));
-				nvs = nvs.Replace("SAMPLEID", Io.GetNameFromFilename(p.Process.Wsi));
+				nvs = nvs.Replace("SAMPLEID", HttpUtility.HtmlEncode(
+					Io.GetNameFromFilename(p.Process.Wsi)));
 				nvs = nvs.Replace("SLIDEURL", HttpUtility.HtmlEncode(slideUrl));
 				nvs = nvs.Replace("MESSAGEID", Guid.NewGuid().ToString());
 				nvs = nvs.Replace("THUMBNAIL", thumbnail);
@@ -182,10 +183,10 @@ namespace BriraRa.VMScanConnect.Tasks
 				webRequest.ContentLength = bytes.Length;
 				webRequest.Method = "POST";
 
-				Stream requestStream = webRequest.GetRequestStream();
-				requestStream.Write(bytes, 0, bytes.Length);
-				requestStream.Close();
-				requestStream.Dispose();
+				using (Stream requestStream = webRequest.GetRequestStream())
+				{
+					requestStream.Write(bytes, 0, bytes.Length);
+				}
 
 				webRequest.GetResponse().Close();
 			}

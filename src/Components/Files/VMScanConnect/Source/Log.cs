@@ -101,9 +101,11 @@ namespace BriraRa.VMScanConnect
 		
 		private void RaiseChanged()
 		{
-			if (this.changed != null)
+			EventHandler changed = this.changed;
+			
+			if (changed != null)
 			{
-				this.changed (this, new EventArgs());
+				changed (this, new EventArgs());
 			}
 		}
 		

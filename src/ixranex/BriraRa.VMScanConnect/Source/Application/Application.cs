@@ -192,8 +192,11 @@ namespace BriraRa.VMScanConnect
 				Thread.Sleep(10);
 			}
 
-			for (Int32 i = 0; i < queue.Count; i++)
-				queue[i].process.IsCancellationPending = false;
+			lock (queue)
+			{
+				for (Int32 i = 0; i < queue.Count; i++)
+					queue[i].process.IsCancellationPending = false;
+			}
 
 			isCancellationPending = false;
 
