@@ -92,17 +92,17 @@ namespace BriraRa.VMScanConnect
 		private readonly string tip;
 
         public ChainEditor() {
-            Text = Internals.Strings["ChainEditor.Name"];
-            ((System.Windows.Forms.ScrollableControl)Control).DockPadding.All = (int)(3f * VisualComponent.OptimalScalingFactor);
+            Text = Internals.Strings[Name];
+            Control.DockPadding.All = (int)(3f * VisualComponent.OptimalScalingFactor);
             tbCancel = new ToolButton();
-            tbCancel.Image = (System.Drawing.Image)(object)SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
-            tbCancel.Text = Internals.Strings["ChainEditor.Cancel"];
+            tbCancel.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
+            tbCancel.Text = Internals.Strings[Cancel];
             tbCancel.Click += ((object sender, EventArgs args) => {
                 ShowPlugin("ScanConnect");
             });
             tbAccept = new ToolButton();
-            tbAccept.Image = (System.Drawing.Image)(object)SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Accept);
-            tbAccept.Text = Internals.Strings["ChainEditor.Accept"];
+            tbAccept.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Accept);
+            tbAccept.Text = Internals.Strings[Accept];
             tbAccept.Click += ((object sender, EventArgs args) => {
                 AcceptGoBack();
             });
@@ -113,91 +113,89 @@ namespace BriraRa.VMScanConnect
             lMargin = hLayout.Height / 2;
             hMargin = hLayout.Height;
             iconSize = lLayout.Height + hLayout.Height + lMargin;
-            tip = Internals.Strings["ChainEditor.Tip"];
+            tip = Internals.Strings[Tip];
             tsmiAdd = new ToolStripMenuItem();
-            tsmiAdd.Text = Internals.Strings["ChainEditor.Add"];
+            tsmiAdd.Text = Internals.Strings[Add];
             tsmiEditArguments = new ToolStripMenuItem();
-            tsmiEditArguments.Text = Internals.Strings["ChainEditor.EditArguments"];
+            tsmiEditArguments.Text = Internals.Strings[EditArguments];
             tsmiEditArguments.Enabled = false;
             tsmiEditArguments.Click += ((object sender, EventArgs args) => {
                 OnClickEditArgumentsItem();
             });
             tsmiRename = new ToolStripMenuItem();
-            tsmiRename.Text = Internals.Strings["ChainEditor.Rename"];
+            tsmiRename.Text = Internals.Strings[Rename];
             tsmiRename.Enabled = false;
             tsmiRename.Click += ((object sender, EventArgs args) => {
                 OnClickRenameItem();
             });
             tsmiIgnore = new ToolStripMenuItem();
-            tsmiIgnore.Text = Internals.Strings["ChainEditor.Ignore"];
+            tsmiIgnore.Text = Internals.Strings[Ignore];
             tsmiIgnore.Enabled = false;
             tsmiIgnore.Click += ((object sender, EventArgs args) => {
                 SetErrorTreatment(ErrorTreatment.Ignore);
             });
             tsmiCancel = new ToolStripMenuItem();
-            tsmiCancel.Text = Internals.Strings["ChainEditor.Cancel"];
+            tsmiCancel.Text = Internals.Strings[Cancel];
             tsmiCancel.Enabled = false;
             tsmiCancel.Click += ((object sender, EventArgs args) => {
                 SetErrorTreatment(ErrorTreatment.Cancel);
             });
             tsmiErrorTreatment = new ToolStripMenuItem();
-            tsmiErrorTreatment.Text = Internals.Strings["ChainEditor.ErrorTreatmentName"];
-            tsmiErrorTreatment.DropDownItems.Add((ToolStripItem)(object)tsmiIgnore);
-            tsmiErrorTreatment.DropDownItems.Add((ToolStripItem)(object)tsmiCancel);
+            tsmiErrorTreatment.Text = Internals.Strings[ErrorTreatmentName];
+            tsmiErrorTreatment.DropDownItems.Add(tsmiIgnore);
+            tsmiErrorTreatment.DropDownItems.Add(tsmiCancel);
             tsmiOnePositionUp = new ToolStripMenuItem();
-            tsmiOnePositionUp.Text = Internals.Strings["ChainEditor.OnePositionUp"];
+            tsmiOnePositionUp.Text = Internals.Strings[OnePositionUp];
             tsmiOnePositionUp.Enabled = false;
             tsmiOnePositionUp.Click += ((object sender, EventArgs args) => {
                 MoveOnePositionUp();
             });
             tsmiOnePositionDown = new ToolStripMenuItem();
-            tsmiOnePositionDown.Text = Internals.Strings["ChainEditor.OnePositionDown"];
+            tsmiOnePositionDown.Text = Internals.Strings[OnePositionDown];
             tsmiOnePositionDown.Enabled = false;
             tsmiOnePositionDown.Click += ((object sender, EventArgs args) => {
                 MoveOnePositionDown();
             });
             tsmiDelete = new ToolStripMenuItem();
-            tsmiDelete.Text = Internals.Strings["ChainEditor.Delete"];
+            tsmiDelete.Text = Internals.Strings[Delete];
             tsmiDelete.Enabled = false;
             tsmiDelete.Click += ((object sender, EventArgs args) => {
                 PromptDeleteStep();
             });
-            ContextMenuStripEx contextMenuStripEx = new ContextMenuStripEx();
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiAdd);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)new ToolStripSeparator());
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiEditArguments);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiRename);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)new ToolStripSeparator());
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiErrorTreatment);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)new ToolStripSeparator());
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiOnePositionUp);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiOnePositionDown);
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)new ToolStripSeparator());
-            ((System.Windows.Forms.ToolStrip)(ContextMenuStrip)(object)contextMenuStripEx).Items.Add((ToolStripItem)(object)tsmiDelete);
-            cms = contextMenuStripEx;
-            SharpAccessory.VisualComponents.ListBoxEx listBoxEx = new SharpAccessory.VisualComponents.ListBoxEx();
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).ItemHeight = lLayout.Height + hLayout.Height + 2 * hMargin + lMargin;
-            listBoxEx.SetStyle(ControlStyles.OptimizedDoubleBuffer, true);
-            listBoxEx.SetStyle(ControlStyles.ResizeRedraw, true);
-            listBoxEx.SetStyle(ControlStyles.UserPaint, true);
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).BorderStyle = BorderStyle.FixedSingle;
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).DrawMode = DrawMode.OwnerDrawFixed;
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).HorizontalScrollbar = true;
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).IntegralHeight = false;
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).ContextMenuStrip = (ContextMenuStrip)(object)cms;
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).Dock = DockStyle.Fill;
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).Parent = (System.Windows.Forms.Control)Control;
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).SelectedIndexChanged += ((object sender, EventArgs args) => {
+            cms = new ContextMenuStripEx();
+            cms.Items.Add(tsmiAdd);
+            cms.Items.Add(new ToolStripSeparator());
+            cms.Items.Add(tsmiEditArguments);
+            cms.Items.Add(tsmiRename);
+            cms.Items.Add(new ToolStripSeparator());
+            cms.Items.Add(tsmiErrorTreatment);
+            cms.Items.Add(new ToolStripSeparator());
+            cms.Items.Add(tsmiOnePositionUp);
+            cms.Items.Add(tsmiOnePositionDown);
+            cms.Items.Add(new ToolStripSeparator());
+            cms.Items.Add(tsmiDelete);
+            lb = new SharpAccessory.VisualComponents.ListBoxEx();
+            lb.ItemHeight = lLayout.Height + hLayout.Height + 2 * hMargin + lMargin;
+            lb.SetStyle(ControlStyles.OptimizedDoubleBuffer, true);
+            lb.SetStyle(ControlStyles.ResizeRedraw, true);
+            lb.SetStyle(ControlStyles.UserPaint, true);
+            lb.BorderStyle = BorderStyle.FixedSingle;
+            lb.DrawMode = DrawMode.OwnerDrawFixed;
+            lb.HorizontalScrollbar = true;
+            lb.IntegralHeight = false;
+            lb.ContextMenuStrip = cms;
+            lb.Dock = DockStyle.Fill;
+            lb.Parent = Control;
+            lb.SelectedIndexChanged += ((object sender, EventArgs args) => {
                 UpdateContextMenu();
             });
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).MouseDoubleClick += ((object sender, MouseEventArgs args) => {
+            lb.MouseDoubleClick += ((object sender, MouseEventArgs args) => {
                 OnClickEditArgumentsItem();
             });
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).MouseDown += OnMouseDown;
-            ((System.Windows.Forms.ListBox)(ListBox)listBoxEx).DrawItem += OnDrawItem;
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).KeyDown += OnKeyDown;
-            ((System.Windows.Forms.Control)(ListBox)listBoxEx).Paint += OnPaint;
-            lb = listBoxEx;
+            lb.MouseDown += OnMouseDown;
+            lb.DrawItem += OnDrawItem;
+            lb.KeyDown += OnKeyDown;
+            lb.Paint += OnPaint;
         }
 
         protected override void OnReady(EventArgs e) {
@@ -225,7 +223,7 @@ namespace BriraRa.VMScanConnect
             if (e.Index == -1) {
                 return;
             }
-            ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).Items[e.Index];
+            ProcessingStep processingStep = (ProcessingStep)lb.Items[e.Index];
             Task task = null;
             try {
                 task = Resolve(processingStep.Task);
@@ -261,20 +259,19 @@ namespace BriraRa.VMScanConnect
         }
 
         private void OnMouseDown(object sender, MouseEventArgs e) {
-            ((System.Windows.Forms.ListControl)lb).SelectedIndex = ((System.Windows.Forms.ListBox)lb).IndexFromPoint(e.Location);
+            lb.SelectedIndex = lb.IndexFromPoint(e.Location);
         }
 
         private void OnPaint(object sender, PaintEventArgs e) {
-            if (((System.Windows.Forms.ListBox)lb).Items.Count > 0) {
+            if (lb.Items.Count > 0) {
                 return;
             }
-            int num = ((System.Windows.Forms.Control)lb).ClientSize.Width - 2 * lMargin;
-            System.Drawing.Rectangle rectangle = VisualComponent.MeasureStringExact(tip, lFont, num);
-            int y = (((System.Windows.Forms.Control)lb).ClientSize.Height - rectangle.Height) / 2 - rectangle.Y;
-            int x;
-            x = (num - rectangle.Width) / 2 - rectangle.X + lMargin;
-            System.Drawing.Rectangle rectangle2 = new System.Drawing.Rectangle(x, y, num, 32767);
-            e.Graphics.DrawString(tip, lFont, System.Drawing.Brushes.LightGray, (System.Drawing.RectangleF)rectangle2);
+            int width = lb.ClientSize.Width - 2 * lMargin;
+            System.Drawing.Rectangle boundingBox = VisualComponent.MeasureStringExact(tip, lFont, width);
+            int y = (lb.ClientSize.Height - boundingBox.Height) / 2 - boundingBox.Y;
+            int x = (width - boundingBox.Width) / 2 - boundingBox.X + lMargin;
+            System.Drawing.Rectangle layout = new System.Drawing.Rectangle(x, y, width, 32767);
+            e.Graphics.DrawString(tip, lFont, System.Drawing.Brushes.LightGray, layout);
         }
 
         private void AcceptGoBack() {
@@ -287,24 +284,24 @@ namespace BriraRa.VMScanConnect
 
         private void AddStep(object sender, EventArgs e) {
             Task task = (Task)((ToolStripMenuItem)sender).Tag;
-            ProcessingStep item = new ProcessingStep(task.Name, ((object)task).GetType().FullName);
-            int num;
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1) {
-                num = ((System.Windows.Forms.ListControl)lb).SelectedIndex + 1;
+            ProcessingStep item = new ProcessingStep(task.Name, task.GetType().FullName);
+            int index;
+            if (lb.SelectedIndex != -1) {
+                index = lb.SelectedIndex + 1;
             } else {
-                num = ((System.Windows.Forms.ListBox)lb).Items.Count;
+                index = lb.Items.Count;
             }
-            ((System.Windows.Forms.ListBox)lb).Items.Insert(num, item);
+            lb.Items.Insert(index, item);
             lb.SetStyle(ControlStyles.UserPaint, false);
             UpdateHorizontalExtent();
-            ((System.Windows.Forms.ListControl)lb).SelectedIndex = num;
+            lb.SelectedIndex = index;
         }
 
         private void OnClickEditArgumentsItem() {
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex == -1) {
+            if (lb.SelectedIndex == -1) {
                 return;
             }
-            ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).SelectedItem;
+            ProcessingStep processingStep = (ProcessingStep)lb.SelectedItem;
             Task task;
             try {
                 task = Resolve(processingStep.Task);
@@ -316,67 +313,67 @@ namespace BriraRa.VMScanConnect
         }
 
         private void OnClickRenameItem() {
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex == -1) {
+            if (lb.SelectedIndex == -1) {
                 return;
             }
-            ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).SelectedItem;
+            ProcessingStep processingStep = (ProcessingStep)lb.SelectedItem;
             StringInputDialogParameters stringInputDialogParameters = StringInputDialogParameters.Default;
-            stringInputDialogParameters.Label = Internals.Strings["ChainEditor.NameName"];
+            stringInputDialogParameters.Label = Internals.Strings[NameName];
             stringInputDialogParameters.Input = processingStep.Name;
-            ((DialogParameters)stringInputDialogParameters).Text = Text;
-            ((DialogParameters)stringInputDialogParameters).FollowUp = delegate(DialogResult result, object data, object userState) {
-                ShowPlugin(((object)this).GetType().FullName);
+            stringInputDialogParameters.Text = Text;
+            stringInputDialogParameters.FollowUp = delegate(DialogResult result, object data, object userState) {
+                ShowPlugin(this.GetType().FullName);
                 if (result == DialogResult.OK) {
                     processingStep.Name = data.ToString();
                     UpdateHorizontalExtent();
-                    ((System.Windows.Forms.Control)(ListBox)lb).Refresh();
+                    lb.Refresh();
                 }
             };
             ShowPlugin("StringInputDialog", stringInputDialogParameters);
         }
 
         private void SetErrorTreatment(ErrorTreatment errorTreatment) {
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1) {
-                ((ProcessingStep)((System.Windows.Forms.ListBox)lb).SelectedItem).ErrorTreatment = errorTreatment;
+            if (lb.SelectedIndex != -1) {
+                ((ProcessingStep)lb.SelectedItem).ErrorTreatment = errorTreatment;
                 UpdateContextMenu();
             }
         }
 
         private void MoveOnePositionDown() {
-            int selectedIndex = ((System.Windows.Forms.ListControl)lb).SelectedIndex;
-            object selectedItem = ((System.Windows.Forms.ListBox)lb).SelectedItem;
-            if (selectedIndex != -1 && selectedIndex != ((System.Windows.Forms.ListBox)lb).Items.Count - 1) {
-                ((System.Windows.Forms.ListBox)lb).Items.RemoveAt(selectedIndex);
-                ((System.Windows.Forms.ListBox)lb).Items.Insert(selectedIndex + 1, selectedItem);
-                ((System.Windows.Forms.ListControl)lb).SelectedIndex = selectedIndex + 1;
+            int selectedIndex = lb.SelectedIndex;
+            object selectedItem = lb.SelectedItem;
+            if (selectedIndex != -1 && selectedIndex != lb.Items.Count - 1) {
+                lb.Items.RemoveAt(selectedIndex);
+                lb.Items.Insert(selectedIndex + 1, selectedItem);
+                lb.SelectedIndex = selectedIndex + 1;
             }
         }
 
         private void MoveOnePositionUp() {
-            int selectedIndex = ((System.Windows.Forms.ListControl)lb).SelectedIndex;
-            object selectedItem = ((System.Windows.Forms.ListBox)lb).SelectedItem;
+            int selectedIndex = lb.SelectedIndex;
+            object selectedItem = lb.SelectedItem;
             if (selectedIndex != -1 && selectedIndex != 0) {
-                ((System.Windows.Forms.ListBox)lb).Items.RemoveAt(selectedIndex);
-                ((System.Windows.Forms.ListBox)lb).Items.Insert(selectedIndex - 1, selectedItem);
-                ((System.Windows.Forms.ListControl)lb).SelectedIndex = selectedIndex - 1;
+                lb.Items.RemoveAt(selectedIndex);
+                lb.Items.Insert(selectedIndex - 1, selectedItem);
+                lb.SelectedIndex = selectedIndex - 1;
             }
         }
 
         private void PromptDeleteStep() {
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex == -1) {
+            if (lb.SelectedIndex == -1) {
                 return;
             }
-            ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).SelectedItem;
+            ProcessingStep processingStep = (ProcessingStep)lb.SelectedItem;
             MessageDialogParameters messageDialogParameters = MessageDialogParameters.Default;
-            messageDialogParameters.Message = Internals.Strings["ChainEditor.ReallyDelete"];
-            ((DialogParameters)messageDialogParameters).Buttons = DialogButtons.Yes | DialogButtons.No;
-            ((DialogParameters)messageDialogParameters).Text = Text;
-            ((DialogParameters)messageDialogParameters).FollowUp = delegate(DialogResult result, object data, object userState) {
-                ShowPlugin(((object)this).GetType().FullName);
+            messageDialogParameters.Message = Internals.Strings[ReallyDelete];
+            messageDialogParameters.Buttons = DialogButtons.YesNo;
+            messageDialogParameters.Text = Text;
+            messageDialogParameters.FollowUp = delegate(DialogResult result, object data, object userState) {
+                ShowPlugin(this.GetType().FullName);
                 if (result == DialogResult.Yes) {
-                    ((System.Windows.Forms.ListBox)lb).Items.Remove(processingStep);
+                    lb.Items.Remove(processingStep);
                 }
-                if (((System.Windows.Forms.ListBox)lb).Items.Count == 0) {
+                if (lb.Items.Count == 0) {
                     lb.SetStyle(ControlStyles.UserPaint, true);
                 }
                 UpdateHorizontalExtent();
@@ -388,13 +385,13 @@ namespace BriraRa.VMScanConnect
             Plugin[] plugins = FindPlugins(typeof(Task));
             Task[] foundTasks = new Task[plugins.Length];
             for (int i = 0; i < plugins.Length; i++) {
-                Task task = (Task)(object)plugins[i];
+                Task task = (Task)plugins[i];
                 ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem();
                 toolStripMenuItem.Text = task.Name;
                 toolStripMenuItem.Tag = task;
                 toolStripMenuItem.Click += AddStep;
                 int index = FindOptimalIndex(task.Name);
-                tsmiAdd.DropDownItems.Insert(index, (ToolStripItem)(object)toolStripMenuItem);
+                tsmiAdd.DropDownItems.Insert(index, toolStripMenuItem);
                 foundTasks[i] = task;
             }
             return foundTasks;
@@ -410,12 +407,12 @@ namespace BriraRa.VMScanConnect
         }
 
         private string GetArgumentString(ProcessingStep processingStep) {
-            if (((SharpAccessory.Collections.Collection<KeyValuePair>)(object)processingStep.Arguments).Count == 0) {
-                return Internals.Strings["ChainEditor.NoArguments"];
+            if (processingStep.Arguments.Count == 0) {
+                return Internals.Strings[NoArguments];
             }
             string text = "";
-            for (int i = 0; i < ((SharpAccessory.Collections.Collection<KeyValuePair>)(object)processingStep.Arguments).Count; i++) {
-                KeyValuePair keyValuePair = ((SharpAccessory.Collections.Collection<KeyValuePair>)(object)processingStep.Arguments)[i];
+            for (int i = 0; i < processingStep.Arguments.Count; i++) {
+                KeyValuePair keyValuePair = processingStep.Arguments[i];
                 if (i > 0) {
                     text += "; ";
                 }
@@ -433,7 +430,7 @@ namespace BriraRa.VMScanConnect
         private Task Resolve(string name) {
             if (tasks != null) {
                 foreach (Task task in tasks) {
-                    if (((object)task).GetType().FullName == name) {
+                    if (task.GetType().FullName == name) {
                         return task;
                     }
                 }
@@ -443,19 +440,19 @@ namespace BriraRa.VMScanConnect
 
         private void ShowMessage(string text) {
             MessageDialogParameters messageDialogParameters = MessageDialogParameters.Default;
-            ((DialogParameters)messageDialogParameters).Buttons = DialogButtons.OK;
-            ((DialogParameters)messageDialogParameters).Text = Text;
+            messageDialogParameters.Buttons = DialogButtons.OK;
+            messageDialogParameters.Text = Text;
             messageDialogParameters.Message = text;
-            ((DialogParameters)messageDialogParameters).FollowUp = delegate(DialogResult result, object data, object userState) {
-                ShowPlugin(((object)this).GetType().FullName);
+            messageDialogParameters.FollowUp = delegate(DialogResult result, object data, object userState) {
+                ShowPlugin(this.GetType().FullName);
             };
             ShowPlugin("MessageDialog", messageDialogParameters);
         }
 
         private void UpdateContextMenu() {
             ProcessingStep processingStep;
-            if (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1) {
-                processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).SelectedItem;
+            if (lb.SelectedIndex != -1) {
+                processingStep = (ProcessingStep)lb.SelectedItem;
             } else {
                 processingStep = null;
             }
@@ -464,53 +461,53 @@ namespace BriraRa.VMScanConnect
             }
             tsmiCancel.Checked = (processingStep != null && processingStep.ErrorTreatment == ErrorTreatment.Cancel);
             tsmiIgnore.Checked = (processingStep != null && processingStep.ErrorTreatment == ErrorTreatment.Ignore);
-            tsmiOnePositionDown.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1 && ((System.Windows.Forms.ListControl)lb).SelectedIndex < ((System.Windows.Forms.ListBox)lb).Items.Count - 1);
-            tsmiOnePositionUp.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex > 0);
-            tsmiEditArguments.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1);
-            tsmiCancel.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1);
-            tsmiDelete.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1);
-            tsmiIgnore.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1);
-            tsmiRename.Enabled = (((System.Windows.Forms.ListControl)lb).SelectedIndex != -1);
+            tsmiOnePositionDown.Enabled = (lb.SelectedIndex != -1 && lb.SelectedIndex < lb.Items.Count - 1);
+            tsmiOnePositionUp.Enabled = (lb.SelectedIndex > 0);
+            tsmiEditArguments.Enabled = (lb.SelectedIndex != -1);
+            tsmiCancel.Enabled = (lb.SelectedIndex != -1);
+            tsmiDelete.Enabled = (lb.SelectedIndex != -1);
+            tsmiIgnore.Enabled = (lb.SelectedIndex != -1);
+            tsmiRename.Enabled = (lb.SelectedIndex != -1);
         }
 
         private void UpdateHorizontalExtent() {
-            int num = 0;
-            for (int i = 0; i < ((System.Windows.Forms.ListBox)lb).Items.Count; i++) {
-                ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).Items[i];
+            int horizontalExtent = 0;
+            for (int i = 0; i < lb.Items.Count; i++) {
+                ProcessingStep processingStep = (ProcessingStep)lb.Items[i];
                 string argumentString = GetArgumentString(processingStep);
-                System.Drawing.Rectangle rectangle = VisualComponent.MeasureStringExact(processingStep.Name, hFont);
-                System.Drawing.Rectangle rectangle2 = VisualComponent.MeasureStringExact(argumentString, lFont);
-                if (rectangle2.Width > num) {
-                    num = rectangle2.Width;
+                System.Drawing.Rectangle nameBoundingBox = VisualComponent.MeasureStringExact(processingStep.Name, hFont);
+                System.Drawing.Rectangle argumentBoundingBox = VisualComponent.MeasureStringExact(argumentString, lFont);
+                if (argumentBoundingBox.Width > horizontalExtent) {
+                    horizontalExtent = argumentBoundingBox.Width;
                 }
-                if (rectangle.Width > num) {
-                    num = rectangle.Width;
+                if (nameBoundingBox.Width > horizontalExtent) {
+                    horizontalExtent = nameBoundingBox.Width;
                 }
             }
-            num += iconSize;
-            num += 3 * hMargin;
-            ((System.Windows.Forms.ListBox)lb).HorizontalExtent = num;
+            horizontalExtent += iconSize;
+            horizontalExtent += 3 * hMargin;
+            lb.HorizontalExtent = horizontalExtent;
         }
 
         private ProcessingStep[] GetProcessingSteps() {
-            ProcessingStep[] processingSteps = new ProcessingStep[((System.Windows.Forms.ListBox)lb).Items.Count];
-            for (int i = 0; i < ((System.Windows.Forms.ListBox)lb).Items.Count; i++) {
-                ProcessingStep processingStep = (ProcessingStep)((System.Windows.Forms.ListBox)lb).Items[i];
+            ProcessingStep[] processingSteps = new ProcessingStep[lb.Items.Count];
+            for (int i = 0; i < lb.Items.Count; i++) {
+                ProcessingStep processingStep = (ProcessingStep)lb.Items[i];
                 processingSteps[i] = processingStep;
             }
             return processingSteps;
         }
 
         private void SetProcessingSteps(ProcessingStep[] processingSteps) {
-            ((System.Windows.Forms.ListBox)lb).Items.Clear();
+            lb.Items.Clear();
             if (processingSteps != null) {
                 foreach (ProcessingStep processingStep in processingSteps) {
                     if (processingStep != null) {
-                        ((System.Windows.Forms.ListBox)lb).Items.Add(processingStep);
+                        lb.Items.Add(processingStep);
                     }
                 }
             }
-            if (((System.Windows.Forms.ListBox)lb).Items.Count > 0) {
+            if (lb.Items.Count > 0) {
                 lb.SetStyle(ControlStyles.UserPaint, false);
             } else {
                 lb.SetStyle(ControlStyles.UserPaint, true);
