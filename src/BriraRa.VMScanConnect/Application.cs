@@ -113,7 +113,7 @@ namespace BriraRa.VMScanConnect
 			this.name = "";
 
 			log.Changed +=
-			(object e, EventArgs h) =>
+			(object sender, EventArgs e) =>
 			{
 				TrySaveLog(id);
 			};

@@ -115,7 +115,7 @@ namespace BriraRa.VMScanConnect.Tasks
             tbCancel.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
 
             tbCancel.Text = Internals.Strings[Cancel];
-            tbCancel.Click += delegate(object e, EventArgs h)
+            tbCancel.Click += delegate(object sender, EventArgs e)
                              {
                                 ShowPlugin("ChainEditor");
                              };
@@ -124,7 +124,7 @@ namespace BriraRa.VMScanConnect.Tasks
             tbAccept.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Ok);
             tbAccept.Text = Internals.Strings[Accept];
 
-            tbAccept.Click += delegate(object e, EventArgs h)
+            tbAccept.Click += delegate(object sender, EventArgs e)
                               {
                                  AcceptGoBack();
                               };
@@ -755,7 +755,7 @@ namespace BriraRa.VMScanConnect.Tasks
             Gray28Btn.BackgroundImageLayout = ImageLayout.Stretch;
             Gray28Btn.Dock = DockStyle.Right;
             Gray28Btn.Width = 20;
-            Gray28Btn.Click += delegate(Object e, System.EventArgs h)
+            Gray28Btn.Click += delegate(object sender, EventArgs e)
                 {
                     pnlConditionalDest.Controls.Remove(pnlItem);
                     browserBars.Remove(fbb);

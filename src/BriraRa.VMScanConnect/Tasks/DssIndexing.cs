@@ -83,12 +83,12 @@ namespace BriraRa.VMScanConnect.Tasks
             this.tbCancel = new SharpAccessory.GenericBusinessClient.VisualComponents.ToolButton();
             this.tbCancel.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.ArrowLeft);
             this.tbCancel.Text = Internals.Strings[DssIndexing.Cancel];
-            this.tbCancel.Click += (object e, EventArgs h) => { this.ShowPlugin("ChainEditor"); };
+            this.tbCancel.Click += (object sender, EventArgs e) => { this.ShowPlugin("ChainEditor"); };
 
             this.tbAccept = new SharpAccessory.GenericBusinessClient.VisualComponents.ToolButton();
             this.tbAccept.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Accept);
             this.tbAccept.Text = Internals.Strings[DssIndexing.Accept];
-            this.tbAccept.Click += (object e, EventArgs h) => {
+            this.tbAccept.Click += (object sender, EventArgs e) => {
                 this.AcceptGoBack();
             };
 

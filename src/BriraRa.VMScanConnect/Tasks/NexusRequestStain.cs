@@ -36,7 +36,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		private KeyValueCollection arguments;
 
 		public NexusRequestStain()
-		{	// arrange
+		{
 			Icon = TangoIconSet.LoadIcon(TangoIcon.BookmarkNewNewLight);
 			Name = Internals.Strings[DefaultText];
 			Control.DockPadding.All = (int)(
@@ -47,7 +47,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbCancel.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Cancel);
 			tbCancel.Text = Internals.Strings[Cancel];
-			tbCancel.Click += (e, h) =>
+			tbCancel.Click += (sender, e) =>
 			{
 				ShowPlugin("ChainEditor");
 			};
@@ -56,7 +56,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbAccept.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Accept);
 			tbAccept.Text = Internals.Strings[Accept];
-			tbAccept.Click += (e, h) =>
+			tbAccept.Click += (sender, e) =>
 			{
 				AcceptGoBack();
 			};
@@ -94,13 +94,13 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		public override void EditArguments(ProcessingStep processingStep)
-		{	// arrange
+		{
 			Text = processingStep.Name;
 			ShowPlugin(GetType().FullName, processingStep.Arguments);
 		}
 
 		public override void Execute(TaskExecutionParams p)
-		{	// arrange
+		{
 			string path, oldPath, newPath;
 			string[] files, dirs;
 			string name;
@@ -122,7 +122,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			id = GetId(name);
 
 			try
-			{   // execute
+			{
 				url = p.Arguments["LabService"];
 				pairs = ExecuteRequest(url, id);
 
@@ -150,7 +150,7 @@ namespace BriraRa.VMScanConnect.Tasks
 				}
 			}
 			catch (Exception ex)
-			{	// finish
+			{
 				p.Process.Log.Append(name, p.Name, Log.Error, ex.Message);
 				throw ex;
 			}
@@ -168,7 +168,7 @@ namespace BriraRa.VMScanConnect.Tasks
 
 				}
 				catch (Exception ex)
-				{	// finish (warning)
+				{
 					p.Process.Log.Append(name, p.Name, Log.Warning, ex.Message);
 				}
 			}
@@ -232,7 +232,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		private string FindValue(KeyValuePair[] pairs, string name)
-		{   //  arrange
+		{
 			for (int i = 0; i < pairs.Length; i++)
 			{
 				KeyValuePair p = pairs[i];

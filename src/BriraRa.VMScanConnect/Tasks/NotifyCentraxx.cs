@@ -17,7 +17,7 @@ using HttpUtility = System.Web.HttpUtility;
 namespace BriraRa.VMScanConnect.Tasks
 {
 	public sealed class NotifyCentraxx : Task
-	{	// - members -
+	{
 		private const string DefaultText = nameof(NotifyCentraxx) + "." + nameof(DefaultText);
 		private const string SlideServer = nameof(NotifyCentraxx) + "." + nameof(SlideServer);
 		private const string Centraxx = nameof(NotifyCentraxx) + "." + nameof(Centraxx);
@@ -47,7 +47,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		private KeyValueCollection arguments;
 
 		public NotifyCentraxx()
-		{	// arrange
+		{
 			Icon = TangoIconSet.LoadIcon(TangoIcon.PreferencesDesktopNetworkingLight);
 			Name = Internals.Strings[DefaultText];
 			Control.DockPadding.All = (int)(
@@ -58,7 +58,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbCancel.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Cancel);
 			tbCancel.Text = Internals.Strings[Cancel];
-			tbCancel.Click += (e, h) =>
+			tbCancel.Click += (sender, e) =>
 			{
 				ShowPlugin("ChainEditor");
 			};
@@ -67,7 +67,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbAccept.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Accept);
 			tbAccept.Text = Internals.Strings[Accept];
-			tbAccept.Click += (e, h) =>
+			tbAccept.Click += (sender, e) =>
 			{
 				AcceptGoBack();
 			};
@@ -132,13 +132,13 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		public override void EditArguments(ProcessingStep processingStep)
-		{	// arrange
+		{
 			Text = processingStep.Name;
 			ShowPlugin(GetType().FullName, processingStep.Arguments);
 		}
 
 		public override void Execute(TaskExecutionParams p)
-		{	// arrange
+		{
 			string filename;
 
 			try
@@ -152,7 +152,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			}
 
 			try
-			{   // execute
+			{
 				string slideServer = p.Arguments["SlideServer"];
 				string centraxx = p.Arguments["Centraxx"];
 				string username = p.Arguments["Username"];
@@ -191,7 +191,7 @@ namespace BriraRa.VMScanConnect.Tasks
 				webRequest.GetResponse().Close();
 			}
 			catch (Exception ex)
-			{	// finish
+			{
 				p.Process.Log.Append(filename, p.Name, Log.Error, ex.Message);
 				throw ex;
 			}
@@ -200,7 +200,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		protected override void OnShow(ShowEventArgs e)
-		{	// hande show
+		{
 			base.OnShow(e);
 
 			if (e.Argument is KeyValueCollection)
@@ -248,7 +248,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		private string GetMicroscopeUrl(string slideUrl)
-		{	// loosey
+		{
 			WebClient wc = new WebClient();
 			string url;
 
@@ -259,7 +259,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		private string GetSlideUrl(string filename, string slideServer, DateTime timestamp)
-		{	// arrange
+		{
 			string parentPath = WsiIo.GetParentPath(filename);
 			string relativePath;
 			if (filename.Length > parentPath.Length)
@@ -281,7 +281,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		private string GetThumbnail(string filename, Size size)
-		{	// loosey
+		{
 			var vs = new SharpAccessory.CognitionMaster.WholeSlideImageSupport.BriraRa.WholeSlideImageFile(filename);
 			var navigator = new ImageBoxNavigator() {
 			   ImageSize = vs.Size,

@@ -13,7 +13,7 @@ using SharpAccessory.VisualComponents;
 namespace BriraRa.VMScanConnect.Tasks
 {
 	public sealed class Timeout : Task
-	{	// - members -
+	{
 		private const string DefaultText = nameof(Timeout) + "." + nameof(DefaultText);
 		private const string Seconds = nameof(Timeout) + "." + nameof(Seconds);
 		private const string Accept = nameof(Timeout) + "." + nameof(Accept);
@@ -34,7 +34,7 @@ namespace BriraRa.VMScanConnect.Tasks
 		private KeyValueCollection arguments;
 
 		public Timeout()
-		{	// arrange
+		{
 			Icon = TangoIconSet.LoadIcon(TangoIcon.AppointmentSoon);
 			Name = Internals.Strings[DefaultText];
 			Control.DockPadding.All = (int)(3 * VisualComponent.OptimalScalingFactor);
@@ -44,7 +44,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbCancel.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Cancel);
 			tbCancel.Text = Internals.Strings[Cancel];
-			tbCancel.Click += (e, h) =>
+			tbCancel.Click += (sender, e) =>
 			{
 				ShowPlugin("ChainEditor");
 			};
@@ -53,7 +53,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			tbAccept.Image = SharpAccessoryIconSet.LoadIcon(
 				SharpAccessoryIcon.Accept);
 			tbAccept.Text = Internals.Strings[Accept];
-			tbAccept.Click += (e, h) =>
+			tbAccept.Click += (sender, e) =>
 			{
 				AcceptGoBack();
 			};
@@ -89,21 +89,21 @@ namespace BriraRa.VMScanConnect.Tasks
 		}
 
 		public override void EditArguments(ProcessingStep processingStep)
-		{	// arrange
+		{
 			Text = processingStep.Name;
 			ShowPlugin(GetType().FullName, processingStep.Arguments);
 		}
 
 		public override void Execute(TaskExecutionParams p)
-		{	// arrange
+		{
 			int sec = p.Arguments.TryParseInt("Seconds", 0);
 
 			if ((sec > 0) && (sec <= 3600))
-			{	// loosey
+			{
 				int n = 10 * sec;
 
 				for (int i = 0; i < n; i++)
-				{	// iterate
+				{
 					if (p.Process.IsCancellationPending)
 						break;
 					Thread.Sleep(100);
