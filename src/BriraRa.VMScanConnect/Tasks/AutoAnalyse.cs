@@ -89,7 +89,7 @@ namespace BriraRa.VMScanConnect.Tasks
         /// <summary>
         /// Label of identifier selection control.
         /// </summary>
-        private WForms.Label lblIdentfiers;
+        private WForms.Label lblIdentifiers;
 
         /// <summary>
         /// Control for width of hotspot in µm.
@@ -140,7 +140,7 @@ namespace BriraRa.VMScanConnect.Tasks
             this.Icon = BriraRaIconSet.LoadIcon(BriraRaIcon.TaskAutoEvaluation, IconSize.Size32x32);
             this.Name = Internals.Strings[DefaultText];
 
-            (this.Control as WForms.ScrollableControl).DockPadding.All = (int)(3 * VisualComponent.OptimalScalingFactor);
+            this.Control.DockPadding.All = (int)(3 * VisualComponent.OptimalScalingFactor);
 
             this.CreateControlButtons();
             this.CreateControlPanel();
@@ -229,7 +229,7 @@ namespace BriraRa.VMScanConnect.Tasks
             this.pnlClient.BorderStyle = WForms.BorderStyle.FixedSingle;
             this.pnlClient.BackColor = Color.White;
             this.pnlClient.Dock = WForms.DockStyle.Fill;
-            this.pnlClient.Parent = this.Control as WForms.ScrollableControl;
+            this.pnlClient.Parent = this.Control;
             this.pnlClient.ClientSizeChanged += this.OnClientSizeChanged;
 
             CreateHotspotSettingControls();
@@ -300,10 +300,10 @@ namespace BriraRa.VMScanConnect.Tasks
             this.cbQuantifier.SelectedIndex = 0;
             this.cbQuantifier.Parent = this.pnlClient;
 
-            this.lblIdentfiers = new WForms.Label();
-            this.lblIdentfiers.Text = Internals.Strings[AutoAnalyse.Identifiers];
-            this.lblIdentfiers.SetBounds(18, 265, 500, 20);
-            this.lblIdentfiers.Parent = pnlClient;
+            this.lblIdentifiers = new WForms.Label();
+            this.lblIdentifiers.Text = Internals.Strings[AutoAnalyse.Identifiers];
+            this.lblIdentifiers.SetBounds(18, 265, 500, 20);
+            this.lblIdentifiers.Parent = pnlClient;
 
             this.tbIdentifiers = new WForms.TextBox();
             this.tbIdentifiers.SetBounds(20, 285, 150, 150);
@@ -418,7 +418,7 @@ namespace BriraRa.VMScanConnect.Tasks
 
             if (File.Exists(filePath))
             {
-                result = String.IsNullOrWhiteSpace(File.ReadAllText(filePath)) ? false : true;
+                result = !String.IsNullOrWhiteSpace(File.ReadAllText(filePath));
             }
 
             return result;

@@ -23,7 +23,7 @@ namespace BriraRa.VMScanConnect.Tasks
     public sealed class  Copy : Task
     {
 
-        #region Region=Fields
+        #region Fields
 
         private FolderBrowserBar fbbDestinationPath;
         private CheckBox cbDeleteSourceFiles;
@@ -55,7 +55,7 @@ namespace BriraRa.VMScanConnect.Tasks
         private Logger<Copy> logger;
         #endregion
 
-        #region Region=Definitions
+        #region Definitions
 
         private enum CopyOption
         {
@@ -93,7 +93,7 @@ namespace BriraRa.VMScanConnect.Tasks
         private const string condConst = "Condition_";
         #endregion
 
-        #region Region=Constructor
+        #region Constructor
 
         /// <summary>Initializes a new instance of the Copy class.</summary>
         public Copy()
@@ -109,7 +109,7 @@ namespace BriraRa.VMScanConnect.Tasks
 
             ((ScrollableControl)Control).DockPadding.All = (int)(3f * VisualComponent.OptimalScalingFactor);
 
-            #region Region=ToolbarButtons
+            #region ToolbarButtons
 
             tbCancel = new ToolButton();
             tbCancel.Image = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
@@ -251,7 +251,7 @@ namespace BriraRa.VMScanConnect.Tasks
         }
         #endregion
 
-        #region Region=Methods
+        #region Methods
 
         public override void EditArguments(ProcessingStep processingStep)
         {
@@ -273,11 +273,11 @@ namespace BriraRa.VMScanConnect.Tasks
             string filename = GetNewPath(p.Process.Wsi, p.Process.Wsi, destinationPath, p.Process.Timestamp);
             string slideNameWithoutExtension = slideName.Substring(0, slideName.LastIndexOf('.'));
             //this is the path, where an MIRAX-Slide would be saved either an already existing folder or a new one.
-            string dirSide = Path.Combine(destinationPath, slideNameWithoutExtension);
+            string slideDirectory = Path.Combine(destinationPath, slideNameWithoutExtension);
 
             int i = 0;
             //if the folder already exists or one file in the target folder (the folder is created while copying the files)
-            if (Directory.Exists(dirSide) || Directory.GetFiles(destinationPath, slideNameWithoutExtension + ".*", SearchOption.AllDirectories).Any())
+            if (Directory.Exists(slideDirectory) || Directory.GetFiles(destinationPath, slideNameWithoutExtension + ".*", SearchOption.AllDirectories).Any())
             {
 
                 if (option == CopyOption.Nothing)
@@ -295,7 +295,7 @@ namespace BriraRa.VMScanConnect.Tasks
                     {
                         i++;
                         iStr = replaceString.Replace("%i%", i.ToString());
-                    } while (Directory.Exists(dirSide + iStr) || Directory.GetFiles(destinationPath, slideNameWithoutExtension + iStr + ".*", SearchOption.AllDirectories).Any());
+                    } while (Directory.Exists(slideDirectory + iStr) || Directory.GetFiles(destinationPath, slideNameWithoutExtension + iStr + ".*", SearchOption.AllDirectories).Any());
 
                     if (!string.IsNullOrWhiteSpace(iStr))
                     {
@@ -308,7 +308,7 @@ namespace BriraRa.VMScanConnect.Tasks
             
             CopySlide(p, destinationPath);
         }
-        #region Region=UIEvents
+        #region UIEvents
 
         protected override void OnPreviewCmdKey(System.Windows.Forms.KeyEventArgs e)
         {
@@ -550,7 +550,7 @@ namespace BriraRa.VMScanConnect.Tasks
                 CopyDirectory(subDir, destDir.FullName);
         }
 
-        #region Region=UIEvents
+        #region UIEvents
 
         /// <summary> Adjusts the size of the client controls, when the client was sized. </summary>
         /// <param name="sender"> The Object, which sent the event. </param>
@@ -721,7 +721,7 @@ namespace BriraRa.VMScanConnect.Tasks
             tbCondition.Text = condition;
 
             Label lblDestinationPath = new Label();
-            lblDestinationPath.Text = Internals.Strings[DestinationPath]; ;
+            lblDestinationPath.Text = Internals.Strings[DestinationPath];
             lblDestinationPath.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             lblDestinationPath.Parent = pnlItem;
             lblDestinationPath.SetBounds(0, 85, pnlItem.ClientSize.Width, 20);
@@ -750,18 +750,18 @@ namespace BriraRa.VMScanConnect.Tasks
             lblNrOfSubItem.Dock = DockStyle.Left;
             lblNrOfSubItem.Width = 500;
 
-            Button Gray28Btn = new Button();
-            Gray28Btn.BackgroundImage = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
-            Gray28Btn.BackgroundImageLayout = ImageLayout.Stretch;
-            Gray28Btn.Dock = DockStyle.Right;
-            Gray28Btn.Width = 20;
-            Gray28Btn.Click += delegate(object sender, EventArgs e)
+            Button btnRemoveDest = new Button();
+            btnRemoveDest.BackgroundImage = SharpAccessoryIconSet.LoadIcon(SharpAccessoryIcon.Cancel);
+            btnRemoveDest.BackgroundImageLayout = ImageLayout.Stretch;
+            btnRemoveDest.Dock = DockStyle.Right;
+            btnRemoveDest.Width = 20;
+            btnRemoveDest.Click += delegate(object sender, EventArgs e)
                 {
                     pnlConditionalDest.Controls.Remove(pnlItem);
                     browserBars.Remove(fbb);
                     PerformLayout();
                 };
-            Gray28Btn.Parent = pnlHeader;
+            btnRemoveDest.Parent = pnlHeader;
         }
 
         /// <summary>Performs a layout and adjusts the controls so that it fits well and makes sense.</summary>

@@ -77,7 +77,7 @@ namespace BriraRa.VMScanConnect.Tasks
             this.Icon = EVistaIconSet.LoadIcon(EVistaIcon.Dss, IconSize.Size32x32);
             this.Name = Internals.Strings[DefaultText];
 
-            (this.Control as WForms.ScrollableControl).DockPadding.All = (int)(3 * VisualComponent.OptimalScalingFactor);
+            this.Control.DockPadding.All = (int)(3 * VisualComponent.OptimalScalingFactor);
 
             #region Button (toolbar)
             this.tbCancel = new SharpAccessory.GenericBusinessClient.VisualComponents.ToolButton();
@@ -98,7 +98,7 @@ namespace BriraRa.VMScanConnect.Tasks
             this.pnlClient.BorderStyle = WForms.BorderStyle.FixedSingle;
             this.pnlClient.BackColor = Color.White;
             this.pnlClient.Dock = WForms.DockStyle.Fill;
-            this.pnlClient.Parent = this.Control as WForms.ScrollableControl;
+            this.pnlClient.Parent = this.Control;
             this.pnlClient.ClientSizeChanged += this.OnClientSizeChanged;
 
             lblDssUrl = new WForms.Label();

@@ -225,10 +225,7 @@ namespace BriraRa.VMScanConnect.Tasks
 			using (wc)
 				response = wc.DownloadString(url);
 
-			var kp = new KeyValueParser();
-			var r = kp.Parse(response);
-
-			return r;
+			return new KeyValueParser().Parse(response);
 		}
 
 		private string FindValue(KeyValuePair[] pairs, string name)
