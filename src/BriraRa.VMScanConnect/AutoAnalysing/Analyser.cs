@@ -24,7 +24,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
         private bool analyse;
         private bool imageResult;
         private bool objectResult;
-        private int backColorTrashhold = -1;
+        private int backColorThreshold = -1;
         private Size slideSize;
         private double zoom;
         private IVirtualSlide slide;
@@ -37,16 +37,16 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                 return minRGBDiff;
             }
         }
-        protected int BackColorTrashhold
+        protected int BackColorThreshold
         {
             get
             {
                 lock (threadLock)
                 {
-                    if (backColorTrashhold == -1)
-                        backColorTrashhold = 210;
+                    if (backColorThreshold == -1)
+                        backColorThreshold = 210;
                 }
-                return backColorTrashhold;
+                return backColorThreshold;
             }
             private set
             {
@@ -73,8 +73,6 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
                     List<Hotspot> hotspots = this.GetHotspots(result.OrderByDescending(roi => roi.HotspotRate).ToList());
 
-                    TimeSpan ts = watch.Elapsed;
-
                     this.SaveHotspots(hotspots);
 
                     if (hotspots.Count < count)
@@ -82,7 +80,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
                     watch.Stop();
 
-                    ts = watch.Elapsed;
+                    TimeSpan ts = watch.Elapsed;
                     this.p.Process.Log.Append(wsi, this.GetType().Name, "Success", "Anlasing ready " + ts.Minutes.ToString("D2") + ":" + ts.Seconds.ToString("D2") + ":" + ts.Milliseconds.ToString("D3"));
                 }
                 finally
@@ -207,8 +205,8 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
         private List<HotspotRoi> RateRois(List<HotspotRoi> rois, Stopwatch watch)
         {
-            double previewToAbsFactor = 0.25 * zoom;
-            double absToPreviewFactor = 1 / previewToAbsFactor;
+            double absToPreviewFactor = 0.25 * zoom;
+            double previewToAbsFactor = 1 / absToPreviewFactor;
 
             int offsetX = absRoiSize.Width / 2;
             int offsetY = absRoiSize.Height / 2;
@@ -224,8 +222,8 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                 {
                     int width = x + overlapRoiSize.Width > slideSize.Width ? slideSize.Width - x : overlapRoiSize.Width;
                     int height = y + overlapRoiSize.Height > slideSize.Height ? slideSize.Height - y : overlapRoiSize.Height;
-                    int streamWidth = (int)(width * previewToAbsFactor);
-                    int streamHeight = (int)(height * previewToAbsFactor);
+                    int streamWidth = (int)(width * absToPreviewFactor);
+                    int streamHeight = (int)(height * absToPreviewFactor);
 
                     isRois.Add(new ISRect(x, y, width, height, streamWidth, streamHeight));
                 }
@@ -235,7 +233,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             {
                 System.Threading.Tasks.Parallel.ForEach(isRois, iR =>
                 {
-                    RateRoi(iR, roisToRate, absToPreviewFactor);
+                    RateRoi(iR, roisToRate, previewToAbsFactor);
                 });
             }
             catch (AggregateException e)
@@ -243,12 +241,12 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
                 throw e.InnerException;
             }
 
-            int roisToRemove = 0;
+            int pxBorderStain = 0;
 
             foreach (HotspotRoi roi in roisToRate.Where(r => r.PxBorderStain != 0))
-                roisToRemove += roi.PxBorderStain;
+                pxBorderStain += roi.PxBorderStain;
 
-            if (roisToRate.RemoveAll(roi => roi.HasBorderStain) > 10 && roisToRemove > 1500)
+            if (roisToRate.RemoveAll(roi => roi.HasBorderStain) > 10 && pxBorderStain > 1500)
             {
                 this.CheckIsBorderRoi(roisToRate);
 
@@ -261,8 +259,8 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
         private List<HotspotRoi> RemoveBackground(List<HotspotRoi> rois)
         {
             double rel = slideSize.Width < slideSize.Height ? (double)slideSize.Width / slideSize.Height : (double)slideSize.Height / slideSize.Width;
-            Size size = slideSize.Width < slideSize.Height ? new Size((int)(10000 * rel), 10000) : new Size(10000, (int)(10000 * rel));
-            double factor = slideSize.Width < slideSize.Height ? (double)slideSize.Height / 10000 : (double)slideSize.Width / 10000;
+            Size size = slideSize.Width < slideSize.Height ? new Size((int)(MaxBitMapSize * rel), MaxBitMapSize) : new Size(MaxBitMapSize, (int)(MaxBitMapSize * rel));
+            double factor = slideSize.Width < slideSize.Height ? (double)slideSize.Height / MaxBitMapSize : (double)slideSize.Width / MaxBitMapSize;
 
             ISRect iR = new ISRect(0, 0, slideSize.Width, slideSize.Height, size.Width, size.Height);
 
@@ -281,7 +279,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
                         int brightness = (px.R + px.G + px.B) / 3;
 
-                        if (brightness < BackColorTrashhold)
+                        if (brightness < BackColorThreshold)
                         {
                             newRois.AddRange(rois.Where(r => r.ContainsPoint(absPosX, absPosY) && !newRois.Contains(r)));
                         }
@@ -319,7 +317,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             }
         }
 
-        private void RateRoi(ISRect iR, List<HotspotRoi> rois, double apm)
+        private void RateRoi(ISRect iR, List<HotspotRoi> rois, double previewToAbsFactor)
         {
             List<HotspotRoi> roisToRate = rois.Where(r => r.AbsArea.X >= iR.X && r.AbsArea.Y >= iR.Y && r.AbsArea.Bottom <= iR.Bottom && r.AbsArea.Right <= iR.Right).ToList();
 
@@ -327,7 +325,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             {
                 using (Bitmap image = this.slide.GetImagePart(iR))
                 {
-                    RateHotspotRoi(roisToRate, image, new Point(iR.X, iR.Y), apm);
+                    RateHotspotRoi(roisToRate, image, new Point(iR.X, iR.Y), previewToAbsFactor);
                 }
             }
         }
@@ -453,7 +451,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
         }
 
 
-        protected abstract void RateHotspotRoi(List<HotspotRoi> rois, Bitmap image, Point apo, double apm);
+        protected abstract void RateHotspotRoi(List<HotspotRoi> rois, Bitmap image, Point absOffset, double previewToAbsFactor);
 
         protected abstract string GetScript();
 

@@ -5,14 +5,14 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 {
     public static class ImageAnalysing
     {
-        public static int NoiseIntensity(HotspotRoi roi, Point location ,Bitmap image, int maxRow, int maxColoum)
+        public static int NoiseIntensity(HotspotRoi roi, Point location ,Bitmap image, int maxRow, int maxColumn)
         {
             int count = 0;
             int stained = 0;
 
             for (int row = location.Y; row < maxRow; row++)
             {
-                for (int col = location.X + 1; col < maxColoum; col++)
+                for (int col = location.X + 1; col < maxColumn; col++)
                 {
                     Color px1 = image.GetPixel(col - 1, row);
                     Color px2 = image.GetPixel(col, row);
@@ -33,7 +33,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
         }
 
-        public static bool IsBackground(Rectangle area, Bitmap image, int backColorTreshhold)
+        public static bool IsBackground(Rectangle area, Bitmap image, int backColorThreshold)
         {
             for (int y = area.Y; y < area.Y + area.Height; y += 5)
             {
@@ -43,7 +43,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
                     int brightness = (px.R + px.G + px.B) / 3;
 
-                    if (brightness > backColorTreshhold)
+                    if (brightness > backColorThreshold)
                         return false;
                 }
             }

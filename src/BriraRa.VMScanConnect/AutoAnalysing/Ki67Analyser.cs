@@ -24,7 +24,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             }
         }
 
-        protected override void RateHotspotRoi(List<HotspotRoi> rois, Bitmap image, Point apo, double apm)
+        protected override void RateHotspotRoi(List<HotspotRoi> rois, Bitmap image, Point absOffset, double previewToAbsFactor)
         {
             Dictionary<HotspotRoi, Ki67Rate> rating = new Dictionary<HotspotRoi, Ki67Rate>();
 
@@ -37,8 +37,8 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
             {
                 for (int x = 0; x < image.Width; x += 3)
                 {
-                    int absPosX = (int)(x * apm) + apo.X;
-                    int absPosY = (int)(y * apm) + apo.Y;
+                    int absPosX = (int)(x * previewToAbsFactor) + absOffset.X;
+                    int absPosY = (int)(y * previewToAbsFactor) + absOffset.Y;
 
                     Color px = image.GetPixel(x, y);
 
@@ -50,7 +50,7 @@ namespace BriraRa.VMScanConnect.AutoAnalysing
 
                         r.pxAll++;
 
-                        if (brightness < BackColorTrashhold)
+                        if (brightness < BackColorThreshold)
                         {
                             if ((px.R >= (int)(px.B * 1.5)) && (px.R >= (int)(px.G * 1.5)))
                             {
