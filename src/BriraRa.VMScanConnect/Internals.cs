@@ -31,9 +31,7 @@ namespace BriraRa.VMScanConnect
 
 		static Internals()
 		{
-			Assembly executingAssembly = Assembly.GetExecutingAssembly();
-			string embeddedResourceName = "BriraRa.VMScanConnect.Resources.InternalResources";
-			resources = new EmbeddedResourceLoader(executingAssembly, embeddedResourceName, typeof(InternalResource));
+			resources = new EmbeddedResourceLoader(Assembly.GetExecutingAssembly(), ASSEMBLY_ROOT + "." + RESOURCE_PATH, typeof(InternalResource));
 			strings = LoadLanguagePack(Accessory.Language);
 			Accessory.LanguageChanged += delegate(object sender, EventArgs args)
 			{

@@ -714,8 +714,7 @@ namespace BriraRa.VMScanConnect
 			Task[] res=new Task[tasks.Length];
 			for (int p=0;p<tasks.Length;p++)
 			{
-				Task task=(Task)(tasks[p]);
-				res[p]=task;
+				res[p]=(Task)(tasks[p]);
 			}
 			return res;
 		}
