@@ -288,11 +288,11 @@ namespace BriraRa.VMScanConnect.Tasks
 			    ClientSize = size };
 			navigator.Goto(0);
 			var region = Rectangle.Truncate(navigator.SrcRectangle);
-			var gsize = Size.Truncate(navigator.DstRectangle.Size);
+			var destinationSize = Size.Truncate(navigator.DstRectangle.Size);
 
 			Bitmap bitmap;
 			using (vs)
-				bitmap = vs.GetImagePart(new SharpAccessory.CognitionMaster.WholeSlideImageSupport.WsiRect(0, region, gsize));
+				bitmap = vs.GetImagePart(new SharpAccessory.CognitionMaster.WholeSlideImageSupport.WsiRect(0, region, destinationSize));
 
 			byte[] jpeg;
 			using (bitmap)
